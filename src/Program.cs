@@ -69,9 +69,9 @@ namespace Drararel.RahavardNovin.Tools.CleanUpDb
                 Console.WriteLine(string.Format("Run {0} Script(s)...", arrSQL.Length));
 
                 int i = 1;
-                foreach (string line in r.Split(txt))
+                foreach (string batch in r.Split(txt))
                 {
-                    cmd.CommandText = line;
+                    cmd.CommandText = batch;
                     // Batches run in order on one open connection, so a failing batch throws and
                     // stops the rest.
                     cmd.ExecuteNonQuery();
